@@ -443,6 +443,11 @@ namespace SpectrumUpdater
             }
 
             EnumerateComPorts(true);
+            // Cancel on the insert-device prompt has closed the window, and its log, already.
+            if (this.IsDisposed)
+            {
+                return;
+            }
             LocateFirmware();
             // The serial group starts visible in the designer, so this first toggle hides it and
             // shrinks the window.
