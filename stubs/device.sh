@@ -9,11 +9,15 @@ ROOT=$(cd "$(dirname "$0")/.." && pwd)
 RUN=/tmp/spectrum-device
 
 stop() {
-    for name in device socat; do
+    # The stand-in keeps nothing unwritten, so it is not asked to end but ended.
+    for name in device:KILL socat:TERM; do
+        signal=${name#*:}
+        name=${name%:*}
         if [ -f "$RUN.$name.pid" ]; then
             pid=$(cat "$RUN.$name.pid")
-            kill "$pid" 2>/dev/null
-            while kill -0 "$pid" 2>/dev/null; do sleep 0.05; done
+            kill -s "$signal" "$pid" 2>/dev/null
+            # Until it has ended; an ended child may stay a zombie for a while.
+            while ps -o stat= -p "$pid" | grep -qv Z; do sleep 0.05; done
             rm -f "$RUN.$name.pid"
         fi
     done
