@@ -503,6 +503,9 @@ namespace SpectrumUpdater
                             MessageBox.Show("Unable to establish communication with\nSPECTRUM, please check cables", "ERROR: No Communication", MessageBoxButtons.OK);
                             textLog.WriteLine("Unable to establish Bootloader communication!");
                             this.buttonUpdate.Text = "UPDATE";
+                            // As after the unthreaded call: the next click starts a new run.
+                            this.EnableInput();
+                            this.m_OpState = UpdateStage.NOT_STARTED;
                         }
                     }
                     else if(e.Status == Ds30EventArgs.StatusT.Success)

@@ -216,6 +216,9 @@ namespace SpectrumUpdater.Tests
                 Get<TextBox>("textHandTO").Text = "1";
                 UpdateAndWait("ERROR: No Communication: Unable to establish communication with\nSPECTRUM, please check cables");
                 Assert.Equal(Color.Red, Light);
+                Assert.True(Get<ComboBox>("comboPorts").Enabled);
+                Click("buttonUpdate");
+                Until(() => Dialogs.Count == 2);
             });
         }
 
