@@ -62,9 +62,15 @@ namespace SpectrumUpdater.Tests
         {
             private static readonly List<string> seen = new List<string>();
 
+            private static void See(string text)
+            {
+                seen.Add(text);
+                AppDomain.CurrentDomain.SetData("seen", seen.ToArray());
+            }
+
             public static void Install()
             {
-                Application.ThreadException += (sender, e) => seen.Add(e.Exception.Message);
+                Application.ThreadException += (sender, e) => See(e.Exception.Message);
                 var timer = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
                 timer.Tick += (sender, e) =>
                 {
@@ -73,16 +79,16 @@ namespace SpectrumUpdater.Tests
                     Form dialog = forms.FirstOrDefault(f => f.Name != "NewUI" && f.DialogResult == DialogResult.None);
                     if (dialog != null)
                     {
-                        seen.Add(DialogText(dialog));
+                        See(DialogText(dialog));
                         dialog.DialogResult = (DialogResult)Enum.Parse(typeof(DialogResult), (string)AppDomain.CurrentDomain.GetData("answer"));
                     }
                     else if (forms.Count == 1 && forms[0].Visible)
                     {
                         Form window = forms[0];
-                        seen.Add(Field<Label>(window, "labelVersion").Text);
-                        seen.Add(Field<TextBox>(window, "textBoxFirmware").Text);
-                        seen.Add(Field<ComboBox>(window, "comboPorts").Text);
-                        seen.Add(Field<Button>(window, "buttonUpdate").Enabled.ToString());
+                        See(Field<Label>(window, "labelVersion").Text);
+                        See(Field<TextBox>(window, "textBoxFirmware").Text);
+                        See(Field<ComboBox>(window, "comboPorts").Text);
+                        See(Field<Button>(window, "buttonUpdate").Enabled.ToString());
                         window.Close();
                     }
                     else if (forms.Count == 0)
@@ -91,7 +97,6 @@ namespace SpectrumUpdater.Tests
                         timer.Dispose();
                         Application.ExitThread();
                     }
-                    AppDomain.CurrentDomain.SetData("seen", seen.ToArray());
                 };
             }
         }
