@@ -118,7 +118,7 @@ namespace SpectrumUpdater.Tests
         {
             Assert.Equal(new[] { "Error: Device not Found: Unable to detect USB cable, please insert device then press OK." }, StartProgram("Cancel"));
         }
-    
+
         [Fact]
         public void Browse_NamesAndParsesTheChosenFile()
         {
@@ -181,7 +181,7 @@ namespace SpectrumUpdater.Tests
                 Assert.Equal(width, Window.Width);
             });
         }
-    
+
         [Fact]
         public void Update_WritesTheFileToTheDevice()
         {
