@@ -93,7 +93,7 @@ namespace SpectrumUpdater.Tests
                     }
                     else if (forms.Count == 0)
                     {
-                        // Closed during its Load, the window leaves Mono's message loop running.
+                        // Here Mono's message loop outlives a window closed during its Load.
                         timer.Dispose();
                         Application.ExitThread();
                     }
