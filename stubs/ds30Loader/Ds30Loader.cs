@@ -176,8 +176,9 @@ namespace ds30Loader
                 failure = Answer(port, settings.Timeout, "reset");
             }
             Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Finish);
-            Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Message, failure ?? "Download complete");
-            Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Data, failure ?? "Download complete", failure == null);
+            string outcome = failure ?? "Download complete";
+            Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Message, outcome);
+            Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Data, outcome, failure == null);
             return failure == null;
         }
 
