@@ -10,6 +10,8 @@ namespace SpectrumUpdater
             {
                 components.Dispose();
             }
+            // The loader's event is static and would otherwise still reach the disposed form.
+            ds30Loader.Ds30Events.Ds30Event -= new ds30Loader.Ds30Events.ds30EventDelegate(Ds30LoaderEventHandler);
             base.Dispose(disposing);
         }
 

@@ -82,12 +82,11 @@ namespace SpectrumUpdater
 
                         List<string> ports2 = Ds30Ports.AvailablePortNames;
 
-                        // Only positions present in both lists are compared, and the first
-                        // position whose name changed is picked. If the list only grew, nothing is
-                        // picked and the user chooses manually.
-                        for(int i = 0; i < ports.Count && i < ports2.Count; i++)
+                        // Positions are compared in order, and the first position whose name
+                        // changed, or the first one past the end of the old list, is picked.
+                        for(int i = 0; i < ports2.Count; i++)
                         {
-                            if(ports2[i] != ports[i])
+                            if(i >= ports.Count || ports2[i] != ports[i])
                             {
                                 uartPort = ports2[i];
                                 break;
@@ -278,6 +277,7 @@ namespace SpectrumUpdater
                 }
                 ledLoader.BackColor = System.Drawing.Color.Red;
                 buttonUpdate.Text = "UPDATE";//reset
+                EnableInput();
             }
             else
             {
@@ -493,6 +493,7 @@ namespace SpectrumUpdater
                 textBoxFirmware.Text = diag.FileName;                
                 ParseHexFile(diag.FileName);
             }
+            diag.Dispose();
             // The LED is reset even when the dialog is cancelled.
             ledLoader.BackColor = System.Drawing.Color.Silver;
         }

@@ -158,12 +158,11 @@ namespace SpectrumUpdater
                         LogComPorts(newComPorts);
 
                         // Old and new lists are compared index by index, and the first differing
-                        // entry is taken as the newly inserted port. If they agree over their
-                        // common length (for example the new port appended at the end), nothing is
-                        // auto-selected.
-                        for(int i = 0; i < comPorts.Count && i < newComPorts.Count; i++)
+                        // entry, or the first one past the end of the old list, is taken as the
+                        // newly inserted port.
+                        for(int i = 0; i < newComPorts.Count; i++)
                         {
-                            if(newComPorts[i] != comPorts[i])
+                            if(i >= comPorts.Count || newComPorts[i] != comPorts[i])
                             {
                                 autoDetectPort = newComPorts[i];
                                 break;
@@ -624,6 +623,7 @@ namespace SpectrumUpdater
                 this.textBoxFirmware.Text = Path.GetFileName(fdlg.FileName);
                 ParseHexFile(fdlg.FileName);
             }
+            fdlg.Dispose();
             this.ledLoader.BackColor = Color.Silver;
         }
 
@@ -638,7 +638,15 @@ namespace SpectrumUpdater
             // stage.
             if(this.m_OpState == UpdateStage.NOT_STARTED || this.m_OpState == UpdateStage.UPDATE_COMPLETE)
             {
-                LoadPortSettings();
+                try
+                {
+                    LoadPortSettings();
+                }
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                {
+                    MessageBox.Show("Serial settings are not valid numbers");
+                    return;
+                }
                 // Only an encrypted image with valid main flash is sent. Otherwise the firmware
                 // name is cleared.
                 if (this.m_Hex != null && this.m_Hex.IsEncrypted && this.m_Hex.HasValidMainFlash)
@@ -661,9 +669,10 @@ namespace SpectrumUpdater
 
         private void LoadPortSettings()
         {
-            // int.Parse throws FormatException on non-numeric text in these fields.
+            // int.Parse throws FormatException on non-numeric text in these fields, which
+            // ButtonUpdate_Click reports. "1.5" is how ShowPortSettings writes OnePointFive.
             m_BlSettings.BaudRate = int.Parse(this.textBaud.Text);
-            m_BlSettings.StopBits = (StopBits)int.Parse(this.textStop.Text);
+            m_BlSettings.StopBits = this.textStop.Text == "1.5" ? StopBits.OnePointFive : (StopBits)int.Parse(this.textStop.Text);
             // The selected index is cast to the enum directly, so the combo items must stay in
             // Parity and Handshake enum order.
             m_BlSettings.Parity = (Parity)this.comboParity.SelectedIndex;
@@ -710,6 +719,8 @@ namespace SpectrumUpdater
 
         private void NewUI_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // The loader's static event would otherwise still reach this window and its closed log.
+            Ds30Events.Ds30Event -= new Ds30Events.ds30EventDelegate(this.Ds30LoaderEventHandler);
             // Closing the writer flushes the remaining log lines to the file.
             textLog.Close();
         }
@@ -730,7 +741,8 @@ namespace SpectrumUpdater
                     // StreamWriter buffers, so the log is flushed first or the copy would miss
                     // recent lines.
                     this.textLog.Flush();
-                    File.Copy(this.logFilePath, dialog.FileName);
+                    // The dialog has asked before an existing file is replaced.
+                    File.Copy(this.logFilePath, dialog.FileName, true);
                 }
             }
         }
@@ -750,9 +762,9 @@ namespace SpectrumUpdater
                     this.textLog.Flush();
                     try
                     {
-                        // File.Copy does not overwrite, so an existing target or an unreadable log
-                        // lands in the catch.
-                        File.Copy(this.logFilePath, dialog.FileName);
+                        // The dialog has asked before an existing file is replaced, so an unreadable
+                        // log lands in the catch.
+                        File.Copy(this.logFilePath, dialog.FileName, true);
                         Process.Start(dialog.FileName);
                     }
                     catch (Exception) { MessageBox.Show("Unable to access error log"); }

@@ -168,14 +168,16 @@ namespace SpectrumUpdater.Tests
                 Assert.True(group.Visible);
                 Assert.Equal(width + group.Width + group.Padding.Horizontal, Window.Width);
                 Get<TextBox>("textBaud").Text = "57600";
-                Get<TextBox>("textStop").Text = "2";
+                Get<TextBox>("textStop").Text = "1.5";
                 Get<ComboBox>("comboParity").SelectedIndex = (int)Parity.Even;
+                Get<TextBox>("textHandTO").Text = "3 s";
+                UpdateAndWait("Serial settings are not valid numbers");
                 Get<TextBox>("textHandTO").Text = "3";
                 Get<TextBox>("textPollTO").Text = "4";
                 Get<CheckBox>("checkDTR").Checked = true;
                 UpdateAndWait("Firmware Update Complete");
                 Ds30Settings used = Get<Ds30Settings>("m_BlSettings");
-                Assert.Equal((57600, StopBits.Two, Parity.Even, 3000, 4000, true), (used.BaudRate, used.StopBits, used.Parity, used.HelloTimeout, used.Timeout, used.ActivateDtr));
+                Assert.Equal((57600, StopBits.OnePointFive, Parity.Even, 3000, 4000, true), (used.BaudRate, used.StopBits, used.Parity, used.HelloTimeout, used.Timeout, used.ActivateDtr));
                 Click("buttonSerial");
                 Assert.False(group.Visible);
                 Assert.Equal(width, Window.Width);
@@ -286,6 +288,8 @@ namespace SpectrumUpdater.Tests
         {
             Device("start");
             FileAnswer = Path.Combine(Folder, "copy.log");
+            // An earlier copy, which the dialog asks before replacing.
+            File.WriteAllText(FileAnswer, "earlier");
             // The save dialog starts on the desktop, which a new machine's root user lacks.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             Run(() =>

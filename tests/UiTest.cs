@@ -30,6 +30,7 @@ namespace SpectrumUpdater.Tests
         /// <summary>The path typed into a file dialog.</summary>
         protected string FileAnswer;
         protected NewUI Window;
+        private readonly HashSet<Form> answeredFileDialogs = new HashSet<Form>();
 
         protected UiTest()
         {
@@ -103,6 +104,11 @@ namespace SpectrumUpdater.Tests
             {
                 if (Field(dialog, "owner") is FileDialog files)
                 {
+                    // Once: it stays open while it asks whether to replace an existing file.
+                    if (!answeredFileDialogs.Add(dialog))
+                    {
+                        continue;
+                    }
                     Dialogs.Add("file: " + files.Title);
                     Field<ComboBox>(files, "fileNameComboBox").Text = FileAnswer;
                     // Clicked after this tick, so that the timer can answer what the click shows.
