@@ -1,4 +1,3 @@
-using ds30Loader;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -83,10 +82,6 @@ namespace SpectrumUpdater.Tests
                         Window.Close();
                     }
                     timer.Dispose();
-                    if (Window != null)
-                    {
-                        Ds30Events.Ds30Event -= (Ds30Events.ds30EventDelegate)Delegate.CreateDelegate(typeof(Ds30Events.ds30EventDelegate), Window, Method("Ds30LoaderEventHandler"));
-                    }
                 }
             });
             thread.SetApartmentState(ApartmentState.STA);
@@ -162,11 +157,6 @@ namespace SpectrumUpdater.Tests
         protected T Get<T>(string name)
         {
             return Field<T>(Window, name);
-        }
-
-        protected static MethodInfo Method(string name)
-        {
-            return typeof(NewUI).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         /// <summary>The window's log, read while it is open.</summary>
