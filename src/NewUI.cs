@@ -149,10 +149,10 @@ namespace SpectrumUpdater
                     {
                         textLog.WriteLine("Refreshing Available Com Ports...");
 
-                        string pdfdir = Directory.GetCurrentDirectory();
+                        string directoryPath = Directory.GetCurrentDirectory();
 
                         bool status = false;
-                        Ds30Loader.InitializePorts(pdfdir, 0, ref status);
+                        Ds30Loader.InitializePorts(directoryPath, 0, ref status);
 
                         List<string> newComPorts = Ds30Ports.AvailablePortNames;
                         LogComPorts(newComPorts);
@@ -431,10 +431,10 @@ namespace SpectrumUpdater
 
             string directoryPath = Directory.GetCurrentDirectory();
 
-            bool IpStatus = false;
-            Ds30Loader.Initialize(directoryPath, 0, ref IpStatus);
+            bool status = false;
+            Ds30Loader.Initialize(directoryPath, 0, ref status);
             // When initialisation fails, no port scan, firmware search or settings setup is done.
-            if (IpStatus == false)
+            if (status == false)
             {
                 MessageBox.Show("Failed to initialize ds30 Loader.", "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 this.Cursor = Cursors.Default;
