@@ -80,19 +80,19 @@ namespace SpectrumUpdater
                         bool result = false;
                         Ds30Loader.InitializePorts(workDir, 0, ref result);
 
-                        List<string> ports2 = Ds30Ports.AvailablePortNames;
+                        List<string> newPorts = Ds30Ports.AvailablePortNames;
 
                         // Positions are compared in order, and the first position whose name
                         // changed, or the first one past the end of the old list, is picked.
-                        for(int i = 0; i < ports2.Count; i++)
+                        for(int i = 0; i < newPorts.Count; i++)
                         {
-                            if(i >= ports.Count || ports2[i] != ports[i])
+                            if(i >= ports.Count || newPorts[i] != ports[i])
                             {
-                                uartPort = ports2[i];
+                                uartPort = newPorts[i];
                                 break;
                             }
                         }
-                        comboPorts.DataSource = ports2;
+                        comboPorts.DataSource = newPorts;
 
                         if(uartPort != null)
                         {
@@ -124,11 +124,11 @@ namespace SpectrumUpdater
             string dir = Environment.CurrentDirectory;
 
             // If several matching files exist, the last one enumerated is used.
-            foreach(string str in Directory.EnumerateFiles(dir, "*.hex"))
+            foreach(string path in Directory.EnumerateFiles(dir, "*.hex"))
             {
-                 if(str.Contains("Spectrum"))
+                 if(path.Contains("Spectrum"))
                 {
-                    file = str;
+                    file = path;
                 }
             }
 
