@@ -172,14 +172,7 @@ namespace ds30Loader
 
             int blStart = ParsedSettings.BlPlacementP * device.PageSize;
             int blEnd = blStart + ParsedSettings.BlSizeP * device.PageSize;
-            HasValidMainFlash = Content.Flash.Count > 0;
-            foreach (int address in Content.Flash.Keys)
-            {
-                if (address >= blStart && address < blEnd)
-                {
-                    HasValidMainFlash = false;
-                }
-            }
+            HasValidMainFlash = Content.Flash.Count > 0 && !Content.Flash.Keys.Any(address => address >= blStart && address < blEnd);
             HasValidEeprom = Content.Eeprom.Count > 0;
             HasConfigs = Content.Configs.Count > 0;
             HasValidConfigs = HasConfigs && Content.Configs.Keys.Max() < device.ConfigStart + device.ConfigSize;

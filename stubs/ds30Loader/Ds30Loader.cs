@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Op = ds30Loader.Ds30EventArgs.OperationT;
@@ -145,8 +146,7 @@ namespace ds30Loader
             {
                 steps.Add((Op.OPER_WRITE_CFG, Blocks(content.Configs, pageSize)));
             }
-            int total = 0;
-            steps.ForEach(step => total += step.Blocks.Count);
+            int total = steps.Sum(step => step.Blocks.Count);
 
             Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Start);
             Ds30Events.Raise(Op.OPER_ERASE_AUTO, St.Setup, null, 0, total);
